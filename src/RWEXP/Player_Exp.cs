@@ -29,7 +29,7 @@ public static class Player_Exp
         
         public List<string> abili = new List<string>{"Esacpe Artist", "Slient Footsteps", "Bloodthirst I", "Tough Skin I", "Sharp Teeth I", "Dash"};
 
-        void AddAbility(string Name)
+        public void AddAbility(string Name)
         {
             if (abili.Contains(Name)) return;
             if (Abilites.ContainsKey(Name)) return;
