@@ -9,17 +9,25 @@ new RainWorld().OnModsInit();
 
 var room = new Room(new RainWorldGame());
 var saveState = room.game.GetStorySession.saveState;
-var player = new Player(new AbstractCreature(room, CreatureTemplate.Type.Slugcat), null);
+var world = new World(room.game);
+var player = NewPlayer();
 const string usage = "usage: keys K... | frames N | jump | throw lizard|redlizard|eggbug|fly [dead] | speared | bite [friend] | grab | maul T | eat T | save | load TEXT | status";
 
 Creature Spawn(string name) => name switch
 {
-    "lizard" => new Lizard(new AbstractCreature(room, CreatureTemplate.Type.GreenLizard), null),
-    "redlizard" => new Lizard(new AbstractCreature(room, CreatureTemplate.Type.RedLizard), null),
-    "eggbug" => new EggBug(new AbstractCreature(room, CreatureTemplate.Type.EggBug), null),
-    "fly" => new Creature(new AbstractCreature(room, CreatureTemplate.Type.Fly), null),
+    "lizard" => new Lizard(new AbstractCreature(CreatureTemplate.Type.GreenLizard), null),
+    "redlizard" => new Lizard(new AbstractCreature(CreatureTemplate.Type.RedLizard), null),
+    "eggbug" => new EggBug(new AbstractCreature(CreatureTemplate.Type.EggBug), null),
+    "fly" => new Creature(new AbstractCreature(CreatureTemplate.Type.Fly), null),
     _ => null
 };
+
+Player NewPlayer()
+{
+    var slugcat = new Player(new AbstractCreature(CreatureTemplate.Type.Slugcat), world);
+    room.AddObject(slugcat);
+    return slugcat;
+}
 
 void Throw(Creature by, PhysicalObject target)
 {
@@ -83,7 +91,7 @@ while ((line = Console.ReadLine()) != null)
         case "load" when words.Length > 1:
             saveState.miscWorldSaveData = new MiscWorldSaveData(SlugcatStats.Name.White);
             saveState.miscWorldSaveData.FromString(line.Substring(line.IndexOf("load") + 5).Trim());
-            player = new Player(new AbstractCreature(room, CreatureTemplate.Type.Slugcat), null);
+            player = NewPlayer();
             break;
         case "status":
             Console.WriteLine($"level {stats.Lvl}, XP {stats.EXP}/{stats.NeededEXP}, skill points {stats.skillPoints}, abilities [{string.Join(", ", stats.Abilites.Keys)}]");

@@ -108,14 +108,16 @@ public static class SharedPhysics
     }
 }
 
-public class World { }
+public class World
+{
+    public RainWorldGame game;
+    public World(RainWorldGame game) => this.game = game;
+}
 
 public class AbstractCreature
 {
     public CreatureTemplate creatureTemplate;
-    /// <summary>Host side: the room the creature is realized in.</summary>
-    public Room room;
-    public AbstractCreature(Room room, CreatureTemplate.Type type) { this.room = room; creatureTemplate = new CreatureTemplate(type); }
+    public AbstractCreature(CreatureTemplate.Type type) => creatureTemplate = new CreatureTemplate(type);
 }
 
 public class CreatureTemplate
@@ -145,11 +147,8 @@ public class Creature : PhysicalObject
     public int stun;
     public BodyChunk mainBodyChunk => bodyChunks[0];
 
-    public Creature(AbstractCreature abstractCreature, World world) : base(2)
-    {
-        Template = abstractCreature.creatureTemplate;
-        room = abstractCreature.room;
-    }
+    /// <summary>As in the game, a creature has no room until it is placed in one with Room.AddObject.</summary>
+    public Creature(AbstractCreature abstractCreature, World world) : base(2) => Template = abstractCreature.creatureTemplate;
     public void Die() => dead = true;
     public void Stun(int st) => stun = Math.Max(stun, st);
     /// <summary>Host side: this creature takes hold of obj.</summary>

@@ -24,11 +24,16 @@ public class PlayTests
         player = NewPlayer();
     }
 
-    private Player NewPlayer() => new(new AbstractCreature(room, CreatureTemplate.Type.Slugcat), null);
-    private Lizard NewLizard(CreatureTemplate.Type type = CreatureTemplate.Type.GreenLizard) => new(new AbstractCreature(room, type), null);
+    private Player NewPlayer()
+    {
+        var slugcat = new Player(new AbstractCreature(CreatureTemplate.Type.Slugcat), new World(room.game));
+        room.AddObject(slugcat);
+        return slugcat;
+    }
+    private Lizard NewLizard(CreatureTemplate.Type type = CreatureTemplate.Type.GreenLizard) => new(new AbstractCreature(type), null);
     private Creature NewFly(float health)
     {
-        var fly = new Creature(new AbstractCreature(room, CreatureTemplate.Type.Fly), null);
+        var fly = new Creature(new AbstractCreature(CreatureTemplate.Type.Fly), null);
         ((HealthState)fly.State).health = health;
         return fly;
     }
@@ -83,7 +88,7 @@ public class PlayTests
         Assert.Equal(2, XpFor(NewFly(5f)));
         Assert.Equal(6, XpFor(NewLizard()));
         Assert.Equal(36, XpFor(NewLizard(CreatureTemplate.Type.RedLizard)));
-        Assert.Equal(11, XpFor(new EggBug(new AbstractCreature(room, CreatureTemplate.Type.EggBug), null)));
+        Assert.Equal(11, XpFor(new EggBug(new AbstractCreature(CreatureTemplate.Type.EggBug), null)));
         Assert.Equal(0, XpFor(dead));
     }
 
@@ -108,6 +113,12 @@ public class PlayTests
         Assert.Contains(room.updateList, o => o is Spark);
         SaveDataHooks.SaveData.TryGetValue(room.game.GetStorySession.saveState.miscWorldSaveData, out var data);
         Assert.Equal((93, 8, 2, 7), (data.EXP, data.MAXEXP, data.LEVEL, data.SKILLPOINTS));
+
+        var unplaced = new Player(new AbstractCreature(CreatureTemplate.Type.Slugcat), null);
+        var ownerless = new Player_Exp.Slugcat_EXP_Stat();
+        unplaced.GetStats().AddEXP(7, unplaced);
+        ownerless.AddEXP(7);
+        Assert.Equal((2, 2), (unplaced.GetStats().Lvl, ownerless.Lvl));
     }
 
     [Fact]

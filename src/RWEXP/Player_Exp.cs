@@ -72,10 +72,8 @@ public static class Player_Exp
                 }
                 
                 Lvl++;
-                // This dereferences owner before the null check below, so a level-up needs a
-                // Player that is in a room.
-                owner.room.game.cameras[0].hud.textPrompt.AddMessage("Now level " + Lvl, 0, 50, false, false);
-                owner.room?.game?.GetStorySession?.saveState?.SaveToString();
+                owner?.room?.game?.cameras[0].hud.textPrompt.AddMessage("Now level " + Lvl, 0, 50, false, false);
+                owner?.room?.game?.GetStorySession?.saveState?.SaveToString();
                 UnityEngine.Debug.Log("LEVEL UP");
                 UnityEngine.Debug.Log("CURRENT LEVEL : " + Lvl);
                 foreach (string key in Stats.Keys.ToList())
@@ -83,10 +81,10 @@ public static class Player_Exp
                     UnityEngine.Debug.Log(key + " : " + Stats[key]);
                 }
 
-                if (owner != null)
+                if (owner?.room != null)
                 {
                     owner?.room.PlaySound(SoundID.SS_AI_Give_The_Mark_Boom, 0, 0.8f, UnityEngine.Random.Range(3.85f, 4.15f));
-                    for (int i = 0; i < UnityEngine.Random.Range(5, 9); i++)
+                    for (int i = 0, sparks = UnityEngine.Random.Range(5, 9); i < sparks; i++)
                     {
                         owner?.room.AddObject(new Spark(owner.mainBodyChunk.pos, RWCustom.Custom.RNV() * 8,  UnityEngine.Color.white, null, 50, 95));
                     }

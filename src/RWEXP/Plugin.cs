@@ -161,7 +161,7 @@ class Plugin : BaseUnityPlugin
                     // 57.
                     self.GetAbilitesStuff().wiggleNeeded = (int)(self.GetAbilitesStuff().wiggleNeeded * 1.75f);
                     self.room.PlaySound(SoundID.Spear_Bounce_Off_Creauture_Shell, self.mainBodyChunk, false, 1.25f, 0.9f);
-                    for (int i = 0; i < UnityEngine.Random.Range(13, 29); i++)
+                    for (int i = 0, sparks = UnityEngine.Random.Range(13, 29); i < sparks; i++)
                     {
                         self.room.AddObject(new Spark(self.mainBodyChunk.pos, RWCustom.Custom.RNV() * 8,  Color.cyan, null, 50, 95));
                     }
@@ -186,10 +186,10 @@ class Plugin : BaseUnityPlugin
     private void Player_ctor(On.Player.orig_ctor orig, Player self, AbstractCreature abstractCreature, World world)
     {
         orig(self, abstractCreature, world);
-            // Only story sessions with a room carry save data; otherwise the defaults stay.
-            if (self?.room?.game != null && self.room.game.IsStorySession)
+            // Only story sessions carry save data; otherwise the defaults stay.
+            if (world?.game != null && world.game.IsStorySession)
             {
-                if (SaveDataHooks.SaveData.TryGetValue(self.room?.game?.GetStorySession?.saveState?.miscWorldSaveData, out var data))
+                if (SaveDataHooks.SaveData.TryGetValue(world.game.GetStorySession?.saveState?.miscWorldSaveData, out var data))
                 {
                     self.GetStats().EXP = data.EXP;
                     self.GetStats().Lvl = data.LEVEL;
