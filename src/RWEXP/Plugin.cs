@@ -217,11 +217,9 @@ class Plugin : BaseUnityPlugin
 
     bool Spear_HitSomething(On.Spear.orig_HitSomething orig, Spear self, SharedPhysics.CollisionResult result, bool eu)
     {
-        Player owner;
         // Only throws by a player at a living creature grant XP or food.
-        if (result.obj is Creature thingHit && self.thrownBy is Player owner2 && !thingHit.dead)
+        if (result.obj is Creature thingHit && self.thrownBy is Player owner && !thingHit.dead)
         {
-            owner = owner2;
             int XP = 2;
             
                 // Each Bloodthirst tier adds a quarter food, so all four give one full pip per
@@ -265,13 +263,13 @@ class Plugin : BaseUnityPlugin
                 }
             }
             owner.GetStats().AddEXP(XP, owner);
-        } else if (result.obj is Player Pthingy) {
+        } else if (result.obj is Player playerHit) {
             // Tough Skin III deflects 90% of spears and stuns only half of those, for a short
             // time; it takes priority over I.
-            if (Pthingy.GetStats().Abilites.ContainsKey("Tough Skin III")) {
+            if (playerHit.GetStats().Abilites.ContainsKey("Tough Skin III")) {
                 if ((UnityEngine.Random.value > 0.1f)) {
                     if ((UnityEngine.Random.value > 0.5f)) {
-                        Pthingy.Stun(45);
+                        playerHit.Stun(45);
                     }
                     result.chunk.vel += self.firstChunk.vel * self.firstChunk.mass / result.chunk.mass;
                     self.room.PlaySound(SoundID.Spear_Bounce_Off_Creauture_Shell, self.firstChunk);
@@ -281,8 +279,8 @@ class Plugin : BaseUnityPlugin
                     self.SetRandomSpin();
                     return false;
                 }
-            } else if (Pthingy.GetStats().Abilites.ContainsKey("Tough Skin I") && (UnityEngine.Random.value > 0.3f)) {
-                    Pthingy.Stun(165);
+            } else if (playerHit.GetStats().Abilites.ContainsKey("Tough Skin I") && (UnityEngine.Random.value > 0.3f)) {
+                    playerHit.Stun(165);
                     result.chunk.vel += self.firstChunk.vel * self.firstChunk.mass / result.chunk.mass;
                     self.room.PlaySound(SoundID.Spear_Bounce_Off_Creauture_Shell, self.firstChunk);
                     self.vibrate = 20;
