@@ -36,16 +36,16 @@ public class SaveDataHooks
                     case 0:
                         // Parsed as float then truncated. A bad value throws, except skill points,
                         // which fall back to 0.
-                        EXP = (int)float.Parse(token[i].ToString());
+                        EXP = (int)float.Parse(token[i]);
                         break;
                     case 1:
-                        MAXEXP = (int)float.Parse(token[i].ToString());
+                        MAXEXP = (int)float.Parse(token[i]);
                         break;
                     case 2:
-                        LEVEL = (int)float.Parse(token[i].ToString());
+                        LEVEL = (int)float.Parse(token[i]);
                         break;
                     case 3:
-                        SKILLPOINTS = float.TryParse(token[i].ToString(), out var skillPoints) ? (int)skillPoints : 0;
+                        SKILLPOINTS = float.TryParse(token[i], out var skillPoints) ? (int)skillPoints : 0;
                         break;
                     case 4:
                         // Every token from index 4 on is an ability; the outer loop passes index 4
@@ -53,10 +53,9 @@ public class SaveDataHooks
                         var j = 4;
                         while (j < token.Length)
                         {
-                            if (ABILITES.Contains(token[j].ToString())) { }
-                            else 
+                            if (!ABILITES.Contains(token[j]))
                             {  
-                                ABILITES.Add(token[j].ToString());
+                                ABILITES.Add(token[j]);
                                 Debug.Log("Added Ability");
                             }
                             j++;
@@ -104,10 +103,7 @@ public class SaveDataHooks
         orig(self, saveStateNumber);
         // Every save record gets a fresh entry, so TryGetValue in the other hooks finds one for
         // each record built after Init.
-        SaveData.Add(self, new RWEXPSaveData()
-        {
-            
-        });
+        SaveData.Add(self, new RWEXPSaveData());
     }
 
     private static string MiscWorldSaveData_ToString(orig_ToString orig, MiscWorldSaveData self)
