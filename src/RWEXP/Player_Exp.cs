@@ -65,7 +65,7 @@ public static class Player_Exp
                 skillPoints += 7;
                 // Requirement grows by 7.5%, floored, never by less than 1: 7 becomes 8, and 20
                 // becomes 21.
-                NeededEXP +=  (int)UnityEngine.Mathf.Clamp((int)(NeededEXP * 0.075f), 1f, 1e11f);
+                NeededEXP +=  (int)UnityEngine.Mathf.Clamp(NeededEXP * 0.075f, 1f, 1e11f);
                 foreach (string key in Stats.Keys.ToList())
                 {
                     Stats[key] += Stat_Additions[key];
@@ -83,10 +83,10 @@ public static class Player_Exp
 
                 if (owner?.room != null)
                 {
-                    owner?.room.PlaySound(SoundID.SS_AI_Give_The_Mark_Boom, 0, 0.8f, UnityEngine.Random.Range(3.85f, 4.15f));
+                    owner.room.PlaySound(SoundID.SS_AI_Give_The_Mark_Boom, 0, 0.8f, UnityEngine.Random.Range(3.85f, 4.15f));
                     for (int i = 0, sparks = UnityEngine.Random.Range(5, 9); i < sparks; i++)
                     {
-                        owner?.room.AddObject(new Spark(owner.mainBodyChunk.pos, RWCustom.Custom.RNV() * 8,  UnityEngine.Color.white, null, 50, 95));
+                        owner.room.AddObject(new Spark(owner.mainBodyChunk.pos, RWCustom.Custom.RNV() * 8,  UnityEngine.Color.white, null, 50, 95));
                     }
 
                 }

@@ -200,8 +200,7 @@ class Plugin : BaseUnityPlugin
 
                     foreach (string key in data.ABILITES)
                     {
-                        if (self.GetStats().Abilites.ContainsKey(key)) { }
-                        else { self.GetStats().Abilites.Add(key, true); }
+                        if (!self.GetStats().Abilites.ContainsKey(key)) self.GetStats().Abilites.Add(key, true);
                     }
                     self.GetAbilitesStuff().dashdanger = false;
                     // Stats are never saved; they are rebuilt from the loaded level once.
